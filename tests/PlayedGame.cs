@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -28,6 +29,8 @@ namespace Build_N_Bump.Tests
         [DllImport(Sdl)] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
 
         static readonly BlockingCollection<Action> gameThreadWork = new BlockingCollection<Action>();
+        // Games are never disposed nor finalized: that would quit SDL, or destroy a window from another thread.
+        static readonly List<PlayedGame> played = new List<PlayedGame>();
 
         static PlayedGame()
         {
@@ -55,6 +58,7 @@ namespace Build_N_Bump.Tests
             gameThreadWork.Add(() =>
             {
                 game = new PlayedGame();
+                played.Add(game);
                 created.Set();
                 try { game.Run(); }
                 catch (Exception e) { game.error = e; }
@@ -124,12 +128,91 @@ namespace Build_N_Bump.Tests
             Frames(3);
         }
 
+        // Runs frame by frame until done() holds, for at most the given seconds; says whether it held.
+        public bool Until(Func<bool> done, double seconds = 5)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (Ended || clock.Elapsed.TotalSeconds > seconds) return false;
+                Frames(1);
+            }
+            return true;
+        }
+
+        public void Plug()
+        {
+            pads.Add(SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0)));
+            Frames(3);
+        }
+
         public void Unplug(int pad)
         {
             SDL_JoystickClose(pads[pad]);
             SDL_JoystickDetachVirtual(pad);
             pads.RemoveAt(pad);
         }
+
+        // The first n controllers join and get ready on the title screen.
+        public void JoinAndReady(int n)
+        {
+            for (int pad = 0; pad < n; pad++) Tap(pad, A);
+            Frames(3);
+            for (int pad = 0; pad < n; pad++) Tap(pad, A);
+        }
+
+        // Player one starts the match (a second START past a warning) and the builder may build.
+        public void StartMatch()
+        {
+            Tap(0, Start);
+            if (Get<int>("warning") > 0) Tap(0, Start);
+            Assert.Equal(2, Get<int>("screen"));
+            Until(() => Builder.Delay > 55);
+        }
+
+        // The builder holds A while its cursor is put on each cell (x, y pairs) in turn.
+        public void Build(string type, params int[] cells)
+        {
+            int pad = (int)Builder.Index;
+            while (Get<string>("blockType") != type) Tap(pad, RightShoulder);
+            Press(pad, A);
+            Frames(2);
+            for (int c = 0; c < cells.Length; c += 2)
+            {
+                Builder.Position = new Vector2(cells[c], cells[c + 1]);
+                Frames(1);
+            }
+            Release(pad, A);
+            Frames(2);
+        }
+
+        // A floor along the bottom row with a pit at the right end, then START: the robots are placed at random.
+        public void Level()
+        {
+            var floor = new List<int>();
+            for (int x = 0; x <= 1120; x += 40) floor.AddRange(new[] { x, 680 });
+            Build("block", floor.ToArray());
+            Tap((int)Builder.Index, Start);
+        }
+
+        // n players, each on a team of their own, on the Level.
+        public void Match(int n)
+        {
+            JoinAndReady(n);
+            StartMatch();
+            Level();
+            Assert.Equal(3, Get<int>("phase"));
+        }
+
+        // Puts player i's robot at (x, y), falling.
+        public void Put(int i, int x, int y)
+        {
+            Players[i].Position = new Vector2(x, y);
+            Players[i].VelocityUp = Players[i].VelocityDown = 0;
+            Players[i].Jumping = true;
+        }
+
+        internal int Score(Player player) { return Get<List<int>>("teamScores")[Get<List<Color>>("teams").IndexOf(player.Color)]; }
 
         // Game1's own fields, read and set by name.
         public T Get<T>(string field) { return (T)Field(field).GetValue(this); }
