@@ -212,5 +212,224 @@ namespace Build_N_Bump.Tests
                 Console.SetOut(console);
             }
         }
+
+        [Fact]
+        public void BuilderMovesSnapsPlacesRemovesCyclesAndChecksTheLevel()
+        {
+            Play(2, g =>
+            {
+                g.JoinAndReady(2);
+                g.StartMatch();
+                var builder = g.Builder;
+                int pad = (int)builder.Index;
+                var blocks = g.Get<List<Block>>("blocks");
+                float x = builder.Position.X;
+                g.Press(pad, Right);
+                g.Frames(4);
+                g.Release(pad, Right);
+                g.Frames(2);
+                Assert.True(builder.Position.X > x);
+                Assert.Equal(0, builder.GridPosition.X % 40);
+                Assert.Equal(0, builder.GridPosition.Y % 40);
+                g.Press(pad, A);
+                g.Frames(5);
+                g.Release(pad, A);
+                g.Frames(2);
+                Assert.Single(blocks);
+                Assert.Equal("block", blocks[0].Type);
+                Assert.Equal(builder.GridPosition, blocks[0].Position);
+                g.Tap(pad, B);
+                Assert.Empty(blocks);
+
+                foreach (var (button, type) in new[] { (RightShoulder, "platform"), (RightShoulder, "spring"), (RightShoulder, "block"),
+                                                       (LeftShoulder, "spring"), (LeftShoulder, "platform"), (LeftShoulder, "block") })
+                {
+                    g.Tap(pad, button);
+                    Assert.Equal(type, g.Get<string>("blockType"));
+                }
+                g.Axis(pad, 5, short.MaxValue);
+                g.Frames(3);
+                g.Axis(pad, 5, 0);
+                g.Frames(3);
+                Assert.Equal("platform", g.Get<string>("blockType"));
+                g.Axis(pad, 4, short.MaxValue);
+                g.Frames(3);
+                g.Axis(pad, 4, 0);
+                g.Frames(3);
+                Assert.Equal("block", g.Get<string>("blockType"));
+
+                g.Build("block", 400, 0);
+                g.Tap(pad, Start);
+                Assert.Equal(1, g.Get<int>("phase"));
+                Assert.False(g.Get<bool>("blockCheck"));
+                g.Build("block", 400, 680);
+                g.Tap(pad, Start);
+                Assert.NotEqual(1, g.Get<int>("phase"));
+            });
+        }
+
+        [Fact]
+        public void RandomPlacementPutsEveryRobotOnAnOpenBlock()
+        {
+            Play(3, g =>
+            {
+                g.Match(3);
+                var blocks = g.Get<List<Block>>("blocks");
+                Assert.All(g.Players, p =>
+                {
+                    Assert.True(p.Ready);
+                    Assert.Contains(blocks, b => b.Position.X == p.Position.X && Math.Abs(b.Position.Y - 40 - p.Position.Y) < 3);
+                });
+            });
+        }
+
+        [Fact]
+        public void ChosenPlacementNeedsAFreeCellWithABlockUnderIt()
+        {
+            Play(1, g =>
+            {
+                g.Set("position", "Choose");
+                g.JoinAndReady(1);
+                g.StartMatch();
+                g.Build("block", 400, 680, 440, 680, 440, 640);
+                g.Tap(0, Start);
+                var player = g.Players[0];
+                Assert.True(g.Until(() => player.Delay > 50));
+                foreach (var (x, y, placed) in new[] { (800, 400, false), (440, 640, false), (400, 640, true) })
+                {
+                    player.Position = new Vector2(x, y);
+                    g.Tap(0, A);
+                    Assert.Equal(placed, player.Ready);
+                }
+                Assert.Equal(400, player.Position.X);
+                Assert.InRange(player.Position.Y, 640, 643);
+                Assert.Equal(3, g.Get<int>("phase"));
+            });
+        }
+
+        [Fact]
+        public void RobotsWalkAndJump()
+        {
+            Play(2, g =>
+            {
+                g.Match(2);
+                var player = g.Players[0];
+                g.Put(0, 200, 600);
+                g.Put(1, 800, 600);
+                Assert.True(g.Until(() => !player.Jumping));
+                var standing = player.Position;
+                g.Press(0, Right);
+                g.Frames(30);
+                g.Release(0, Right);
+                g.Frames(2);
+                Assert.True(player.Position.X > standing.X + 20);
+                g.Press(0, A);
+                g.Frames(5);
+                Assert.True(player.Position.Y < standing.Y - 20);
+                g.Release(0, A);
+                Assert.True(g.Until(() => !player.Jumping));
+                Assert.InRange(player.Position.Y, standing.Y - 2, standing.Y + 2);
+            });
+        }
+
+        [Fact]
+        public void FallingOffTheBottomKillsRespawnsAndCostsAPointDownToZero()
+        {
+            Play(2, g =>
+            {
+                g.Match(2);
+                var player = g.Players[0];
+                g.Get<List<int>>("teamScores")[0] = 1;
+                foreach (int score in new[] { 0, 0 })
+                {
+                    g.Put(0, 1200, 600);
+                    Assert.True(g.Until(() => !player.Ready));
+                    Assert.Equal(score, g.Score(player));
+                    Assert.True(g.Until(() => player.Ready));
+                }
+            });
+        }
+
+        [Fact]
+        public void LandingOnAnotherTeamsHeadScoresAndFriendlyFireNoSparesTeammates()
+        {
+            Play(3, g =>
+            {
+                for (int pad = 0; pad < 3; pad++) g.Tap(pad, A);
+                g.Tap(2, Left);
+                g.Tap(2, Left); // player three joins player one's yellow team
+                g.Frames(3);
+                for (int pad = 0; pad < 3; pad++) g.Tap(pad, A);
+                g.StartMatch();
+                g.Level();
+                g.Set("friendlyFire", "No");
+                var (stomper, enemy, teammate) = (g.Players[0], g.Players[1], g.Players[2]);
+                g.Put(1, 400, 600);
+                g.Put(2, 800, 600);
+                g.Frames(30);
+                g.Put(0, 400, 480);
+                Assert.True(g.Until(() => !enemy.Ready));
+                Assert.Equal(1, g.Score(stomper));
+                Assert.True(stomper.Ready);
+                g.Put(0, 800, 480);
+                g.Frames(60);
+                Assert.True(teammate.Ready);
+                Assert.Equal(1, g.Score(stomper));
+            });
+        }
+
+        // Lowest point (top of the robot) reached from standing, within the given frames.
+        static float Peak(PlayedGame g, Player player, int frames)
+        {
+            float top = player.Position.Y;
+            for (int f = 0; f < frames; f++)
+            {
+                g.Frames(1);
+                top = Math.Min(top, player.Position.Y);
+            }
+            return top;
+        }
+
+        [Fact]
+        public void ASpringThrowsARobotHigherThanAJump()
+        {
+            Play(1, g =>
+            {
+                g.JoinAndReady(1);
+                g.StartMatch();
+                g.Build("spring", 400, 640);
+                g.Level();
+                var player = g.Players[0];
+                g.Put(0, 200, 600);
+                Assert.True(g.Until(() => !player.Jumping));
+                g.Press(0, A);
+                float jump = player.Position.Y - Peak(g, player, 60);
+                g.Release(0, A);
+                g.Put(0, 400, 540);
+                Assert.True(g.Until(() => player.VelocityUp > 0));
+                float spring = 600 - Peak(g, player, 60);
+                Assert.True(spring > jump + 40, $"spring {spring}, jump {jump}");
+            });
+        }
+
+        [Fact]
+        public void APlatformIsJumpedThroughFromBelowAndStoodOn()
+        {
+            Play(1, g =>
+            {
+                g.JoinAndReady(1);
+                g.StartMatch();
+                g.Build("platform", 400, 560);
+                g.Level();
+                var player = g.Players[0];
+                g.Put(0, 400, 600);
+                Assert.True(g.Until(() => !player.Jumping));
+                g.Press(0, A);
+                g.Frames(40);
+                g.Release(0, A);
+                Assert.True(g.Until(() => !player.Jumping));
+                Assert.InRange(player.Position.Y, 518, 522);
+            });
+        }
     }
 }
