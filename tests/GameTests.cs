@@ -431,5 +431,89 @@ namespace Build_N_Bump.Tests
                 Assert.InRange(player.Position.Y, 518, 522);
             });
         }
+
+        [Fact]
+        public void PauseResumesRestartsAndQuitsAndUnpluggingPauses()
+        {
+            Play(2, g =>
+            {
+                g.Match(2);
+                g.Tap(1, Start);
+                Assert.Equal(1, g.Get<int>("playerPaused"));
+                g.Tap(1, Start);
+                Assert.Equal(-1, g.Get<int>("playerPaused"));
+
+                g.Unplug(1);
+                g.Frames(2);
+                Assert.Equal(1, g.Get<int>("playerPaused"));
+                g.Plug();
+                g.Tap(1, Start);
+                Assert.Equal(-1, g.Get<int>("playerPaused"));
+
+                var scores = g.Get<List<int>>("teamScores");
+                scores[0] = 3;
+                g.Tap(0, Start);
+                g.Tap(0, Down);
+                g.Press(0, A); // Restart Level
+                Assert.True(g.Until(() => g.Get<int>("phase") == 2));
+                Assert.All(scores, score => Assert.Equal(0, score));
+                g.Release(0, A);
+                Assert.True(g.Until(() => g.Get<int>("phase") == 3));
+
+                g.Tap(0, Start);
+                g.Tap(0, Up);
+                g.Tap(0, A); // Quit to Main Menu
+                Assert.Equal(1, g.Get<int>("screen"));
+                Assert.All(g.Players, p => Assert.False(p.Ready));
+                g.Tap(0, A);
+                g.Tap(1, A);
+                g.Tap(0, Start); // a new match
+                Assert.Equal(2, g.Get<int>("screen"));
+                Assert.Empty(g.Get<List<Block>>("blocks"));
+            });
+        }
+
+        [Theory]
+        [InlineData("In Order", 1, true)]
+        [InlineData("Winner", 2, false)]
+        [InlineData("Loser", 1, true)]
+        public void AWinGivesThePanelToTheNextBuilderWhoBuildsANewLevelOrReplays(string buildTurn, int nextBuilder, bool buildNewLevel)
+        {
+            Play(3, g =>
+            {
+                g.Set("nextBuilder", buildTurn);
+                g.Match(3);
+                Assert.Equal(0, g.Get<int>("turnToBuild"));
+                var scores = g.Get<List<int>>("teamScores");
+                scores[0] = 2;
+                scores[2] = g.Get<int>("pointsToWin");
+                Assert.True(g.Until(() => g.Get<int>("playerPaused") != -1));
+                Assert.Equal(g.Players[2].Color, g.Get<Color>("winningTeam"));
+                Assert.Equal(nextBuilder, g.Get<int>("turnToBuild"));
+                Assert.Equal(nextBuilder, g.Get<int>("playerPaused"));
+
+                if (!buildNewLevel) g.Tap(nextBuilder, Down);
+                g.Press(nextBuilder, A);
+                Assert.True(g.Until(() => g.Get<int>("phase") != 3));
+                Assert.Equal(buildNewLevel ? 1 : 2, g.Get<int>("phase"));
+                Assert.Equal(buildNewLevel ? 0 : 29, g.Get<List<Block>>("blocks").Count);
+                Assert.All(scores, score => Assert.Equal(0, score));
+                Assert.Equal(Color.Black, g.Get<Color>("winningTeam"));
+            });
+        }
+
+        [Fact]
+        public void WhenASongEndsTheOtherStartsUnlessSoundsAreNone()
+        {
+            Play(0, g =>
+            {
+                var first = g.Get<Song>("currentSong");
+                Assert.True(g.Until(() => g.Get<Song>("currentSong") != first && MediaPlayer.State == MediaState.Playing));
+                g.Set("playSounds", "None");
+                Assert.True(g.Until(() => MediaPlayer.State == MediaState.Stopped));
+                g.Until(() => false, 1.5);
+                Assert.Equal(MediaState.Stopped, MediaPlayer.State);
+            });
+        }
     }
 }
