@@ -378,7 +378,7 @@ namespace Build_N_Bump.Tests
             });
         }
 
-        // Lowest point (top of the robot) reached from standing, within the given frames.
+        // The highest the robot gets (its smallest Y) within the given frames.
         static float Peak(PlayedGame g, Player player, int frames)
         {
             float top = player.Position.Y;
