@@ -69,9 +69,7 @@ namespace Build_N_Bump.Tests
             game.toScript.Wait();
             try
             {
-                for (int i = 0; i < controllers; i++)
-                    game.pads.Add(SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0)));
-                game.Frames(3);
+                for (int i = 0; i < controllers; i++) game.Plug();
                 script(game);
             }
             finally
