@@ -105,14 +105,14 @@ namespace Build_N_Bump
             PreviousGamePadState = CurrentGamePadState;
             CurrentGamePadState = GamePad.GetState(Index);
 
-            if (Delay >= 0 && CurrentGamePadState.ThumbSticks.Left.X < 0 || CurrentGamePadState.DPad.Left == ButtonState.Pressed)
+            if (Delay >= 0 && (CurrentGamePadState.ThumbSticks.Left.X < 0 || CurrentGamePadState.DPad.Left == ButtonState.Pressed))
             {
                 Sprite = SpriteLeft;
                 FrontWheel = WheelLeft;
                 BackWheel = WheelRight;
                 Antenna = AntennaLeft;
             }
-            else if (Delay >= 0 && CurrentGamePadState.ThumbSticks.Left.X > 0 || CurrentGamePadState.DPad.Right == ButtonState.Pressed)
+            else if (Delay >= 0 && (CurrentGamePadState.ThumbSticks.Left.X > 0 || CurrentGamePadState.DPad.Right == ButtonState.Pressed))
             {
                 Sprite = SpriteRight;
                 FrontWheel = WheelRight;

@@ -487,6 +487,9 @@ namespace Build_N_Bump.Tests
                 var scores = g.Get<List<int>>("teamScores");
                 scores[0] = 2;
                 scores[2] = g.Get<int>("pointsToWin");
+                Assert.True(g.Until(() => g.Players[0].Delay < 0));
+                g.Tap(0, Right); // the win holds every robot still, facing as it was
+                Assert.Same(g.Players[0].SpriteLeft, g.Players[0].Sprite);
                 Assert.True(g.Until(() => g.Get<int>("playerPaused") != -1));
                 Assert.Equal(g.Players[2].Color, g.Get<Color>("winningTeam"));
                 Assert.Equal(nextBuilder, g.Get<int>("turnToBuild"));
