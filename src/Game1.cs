@@ -88,7 +88,7 @@ namespace Build_N_Bump
         // Other Settings
         private int gridSpace = 40;
         private Random random;
-        private int randy;
+        private int randomBlock;
         private string friendlyFire = "Yes";
         private string pointPenalty = "Yes";
         private string position = "Random";
@@ -917,7 +917,7 @@ namespace Build_N_Bump
             }
             else
             {
-                int maxPoints = 100;
+                int minPoints = 100;
 
                 for (int i = 0; i < teams.Count; i++)
                 {
@@ -928,7 +928,7 @@ namespace Build_N_Bump
                         pauseItem = 1;
                     }
 
-                    if (teamScores[i] <= maxPoints) maxPoints = teamScores[i];
+                    if (teamScores[i] <= minPoints) minPoints = teamScores[i];
                     if (teamScores[i] >= pointsToWin && playerPaused == -1)
                     {
                         winningTeam = teams[i];
@@ -982,7 +982,7 @@ namespace Build_N_Bump
                     List<int> tempList = new List<int>();
                     for (int i = 0; i < players.Count; i++)
                     {
-                        if (players[i].Color == teams[teamScores.IndexOf(maxPoints)])
+                        if (players[i].Color == teams[teamScores.IndexOf(minPoints)])
                         {
                             tempList.Add(i);
                         }
@@ -1459,12 +1459,12 @@ namespace Build_N_Bump
             // Pick an open, non-spike block that is not on the top row
             do
             {
-                randy = random.Next(0, blocks.Count);
+                randomBlock = random.Next(0, blocks.Count);
             }
-            while (blocks[randy].Position.Y == 0 || blocks[randy].Type == "spike"
-                || HasBlock(new Vector2(blocks[randy].Position.X, blocks[randy].Position.Y - blocks[randy].Height), 1));
+            while (blocks[randomBlock].Position.Y == 0 || blocks[randomBlock].Type == "spike"
+                || HasBlock(new Vector2(blocks[randomBlock].Position.X, blocks[randomBlock].Position.Y - blocks[randomBlock].Height), 1));
 
-            players[i].Position = new Vector2(blocks[randy].Position.X, blocks[randy].Position.Y - blocks[randy].Height);
+            players[i].Position = new Vector2(blocks[randomBlock].Position.X, blocks[randomBlock].Position.Y - blocks[randomBlock].Height);
 
             if (phase >= 2)
             {
@@ -1474,14 +1474,14 @@ namespace Build_N_Bump
             }
         }
 
-        public bool HasBlock(Vector2 coords, int x)
+        public bool HasBlock(Vector2 coords, int skipPlatforms)
         {
             for (int i = 0; i < blocks.Count; i++)
             {
                 // Exit as soon as one is found
                 if (blocks[i].Position.X == coords.X && blocks[i].Position.Y == coords.Y)
                 {
-                    if (x == 1 && blocks[i].Type == "platform") return false;
+                    if (skipPlatforms == 1 && blocks[i].Type == "platform") return false;
                     else return true;
                 }
             }
