@@ -1752,11 +1752,11 @@ namespace Build_N_Bump
                     // Win text
                     if (winningTeam != Color.Black)
                     {
-                        if (winningTeam == new Color(232, 232, 92)) txt = "Yellow";
-                        else if (winningTeam == new Color(229, 94, 91)) txt = "Red";
-                        else if (winningTeam == new Color(91, 165, 229)) txt = "Blue";
-                        else if (winningTeam == new Color(144, 229, 91)) txt = "Green";
-                        else if (winningTeam == new Color(179, 92, 229)) txt = "Purple";
+                        if (winningTeam == teamColors[0]) txt = "Yellow";
+                        else if (winningTeam == teamColors[1]) txt = "Red";
+                        else if (winningTeam == teamColors[2]) txt = "Blue";
+                        else if (winningTeam == teamColors[3]) txt = "Green";
+                        else if (winningTeam == teamColors[4]) txt = "Purple";
 
                         spriteBatch.DrawString(menuFontMedium, txt + " Team Wins!", new Vector2(panelX + 50, panelY + 65), Color.White);
                         spriteBatch.DrawString(menuFontMedium, "Player " + players[turnToBuild].Index + ", you get to decide what to do next.", new Vector2(panelX + 50, panelY + 105), Color.White);
