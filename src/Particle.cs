@@ -102,7 +102,7 @@ namespace Build_N_Bump
                         
                         && Position.Y < blocks[b].Position.Y + blocks[b].Height)
                     {
-                        Velocity = new Vector2((float)Math.Abs(Velocity.X), Velocity.Y);
+                        Velocity = new Vector2(Math.Abs(Velocity.X), Velocity.Y);
                     }
                 }
             }
